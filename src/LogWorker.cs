@@ -9,6 +9,7 @@ using System.ComponentModel;
 
 using be.teletask.communication.socket;
 using be.teletask.nbtfile.doip;
+using CZcomp;
 using Log_DataNet2.Control;
 
 namespace Log_DataNet2
@@ -466,9 +467,9 @@ namespace Log_DataNet2
             // close are ignored.
             _logLiveOnline = false;
             _bDownloadLiveKeepAlive = false;
-            // Only ports that report themselves activated are closed; exceptions from closing are
-            // swallowed so the remaining ports still get closed.
-            foreach (Tds_Port poort in _poorten)
+            // Only ports that report themselves activated are closed, the constructor's port too;
+            // exceptions from closing are swallowed so the remaining ports still get closed.
+            foreach (Tds_Port poort in new List<Tds_Port>(_poorten) { _poort })
             {
                 if (poort != null && poort.mActivated)
                 {
@@ -875,10 +876,10 @@ namespace Log_DataNet2
             dayString = dayString.Replace(".log", "");
             int day = int.Parse(dayString);
             DateTime logDate = new DateTime(year, month, day);
-            // Today is left out because that day is handled by the templog download; each day is
-            // inserted at the front, so the result is in the reverse of listing order.
+            // Today is left out because that day is handled by the templog download; the days keep
+            // the listing's order, oldest first.
             if (logDate.CompareTo(firstLogDate) > 0 && logDate.CompareTo(DateTime.Now.Date) != 0)
-                newerDates.Insert(0, logDate);
+                newerDates.Add(logDate);
         }
 
         /// <summary>
@@ -1147,13 +1148,12 @@ namespace Log_DataNet2
 
         /// <summary>
         /// Caps the batch so that the grid holds at most the limit. Example: limit 10000, 9000
-        /// already shown and 12000 incoming keeps the first 1000. Trimming is only done when the
-        /// batch alone exceeds the limit; if the grid is already full, the download is stopped but
-        /// the batch is still added.
+        /// already shown and 12000 incoming keeps the first 1000. If the grid is already full, the
+        /// download is stopped instead.
         /// </summary>
         private void AddTempLogs(List<Log> logs)
         {
-            if (logs.Count > _logsLimit)
+            if (_lstLogs.Count + logs.Count > _logsLimit)
             {
                 if (_lstLogs.Count >=  _logsLimit)
                 {

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using ICSharpCode.SharpZipLib.GZip;
 using ICSharpCode.SharpZipLib.Tar;
 using ICSharpCode.SharpZipLib.Zip;
 using System.IO;
-using be.cyladex.nbtfile.doip;
+using be.teletask.nbtfile.doip;
 
 namespace Log_DataNet2
 {
@@ -420,21 +420,12 @@ namespace Log_DataNet2
                             // integer counts.
                             if (IsYearDirectory(subdir.Name))
                             {
-                                int month = int.Parse(subdir.Name);
-                                // Months are compared without the year, so a range such as
-                                // November to February selects months 2 to 11, the months outside
-                                // the intended span.
-                                if (_filterColl.DateFrom.Month < _filterColl.DateUntil.Month)
+                                // Months are counted from year 0, so a span over the end of a
+                                // year keeps its months in order.
+                                int month = int.Parse(directory.Name) * 12 + int.Parse(subdir.Name);
+                                if (month >= _filterColl.DateFrom.Year * 12 + _filterColl.DateFrom.Month && month <= _filterColl.DateUntil.Year * 12 + _filterColl.DateUntil.Month)
                                 {
-                                    if (month.CompareTo(_filterColl.DateFrom.Month) >= 0 && month.CompareTo(_filterColl.DateUntil.Month) <= 0)
-                                    {
-                                        monthDirectories.Add(subdir);
-                                    }
-                                } else {
-                                    if (month.CompareTo(_filterColl.DateUntil.Month) >= 0 && month.CompareTo(_filterColl.DateFrom.Month) <= 0)
-                                    {
-                                        monthDirectories.Add(subdir);
-                                    }                                
+                                    monthDirectories.Add(subdir);
                                 }
                             }
                         }
@@ -610,12 +601,10 @@ namespace Log_DataNet2
                 using (StreamReader sr = new StreamReader(stream))
                 {
                     String line = sr.ReadLine();
-                    // Reading stops at the first empty line, so any entries after a blank line in
-                    // the file are not loaded.
-                    while (line != null && line != "")
+                    while (line != null)
                     {
-                        // A line that fails to parse is skipped so one bad line does not drop the
-                        // rest of the file.
+                        // A line that fails to parse, an empty one too, is skipped so one bad line
+                        // does not drop the rest of the file.
                         try
                         {
                             Log temp = new Log(line, Doip);

@@ -487,7 +487,15 @@ namespace Log_DataNet2.Control
         public string Header
         {
             get { return bf; }
-            set { this.bf = value; }
+            set
+            {
+                this.bf = value;
+                // LogWorker sets the header from its loading threads.
+                if (this.InvokeRequired)
+                    this.Invoke(new MethodInvoker(() => this.mnuTxtHeader.Text = value));
+                else
+                    this.mnuTxtHeader.Text = value;
+            }
         }
 
         /***************************************/

@@ -1,0 +1,48 @@
+using System;
+using System.Windows.Forms;
+using be.teletask.communication.socket;
+using be.teletask.nbtfile.doip;
+using Log_DataNet2.Control;
+
+namespace Log_DataNet2
+{
+    /// <summary>
+    /// Start: Log_DataNet2.exe [serial name address port] shows one LogWorker's view in a window.
+    /// </summary>
+    static class Program
+    {
+        [STAThread]
+        static void Main(string[] args)
+        {
+            DoipTable doip = new DoipTable();
+            CentralUnit central = null;
+            LogWorker worker = null;
+            if (args.Length == 4)
+            {
+                central = new CentralUnit { mSerialNr = args[0], mName = args[1], mIpAdres = args[2], mPortNr = int.Parse(args[3]) };
+                doip.centrales.Add(central.mSerialNr, central);
+                worker = new LogWorker(central, new Tds_Port(central.mIpAdres, central.mPortNr + 1, central.mSerialNr, true));
+            }
+            else
+                worker = new LogWorker();
+            worker.DoipTable = doip;
+
+            Application.EnableVisualStyles();
+            Form form = new Form();
+            form.Text = "Log_DataNet2";
+            form.Size = new System.Drawing.Size(900, 600);
+            MenuStrip menu = new MenuStrip();
+            menu.Items.Add("Open files...", null, (s, e) => worker.StartDownloadFiles());
+            menu.Items.Add("Open folder...", null, (s, e) => worker.StartDownloadDirectory());
+            menu.Items.Add("Download from central", null, (s, e) => worker.StartDownloadCentralLogs(central)).Enabled = central != null;
+            menu.Items.Add("Live", null, (s, e) => worker.StartDownLoadLive()).Enabled = central != null;
+            LogWorkerView view = (LogWorkerView)worker.View;
+            view.LogWorkerViewCloseEvent += (lw, mustClose) => form.Close();
+            form.Controls.Add(view);
+            form.Controls.Add(menu);
+            form.MainMenuStrip = menu;
+            form.FormClosed += (s, e) => worker.StopAll();
+            Application.Run(form);
+        }
+    }
+}

@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using be.teletask.communication.socket;
+using be.teletask.nbtfile.doip;
+using Xunit;
+
+namespace Log_DataNet2.Tests
+{
+    /// <summary>
+    /// The download and live jobs against the central stand-in, started on a free loopback port.
+    /// </summary>
+    public class CentralTests : IDisposable
+    {
+        private Process _standIn;
+        private List<string> _output = new List<string>();
+        private CentralUnit _central;
+        private DoipTable _doip = new DoipTable();
+
+        private void StartStandIn(string folder)
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int basePort = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            _central = new CentralUnit { mSerialNr = new Random().Next(100000000, 999999999).ToString(), mName = "Test", mIpAdres = "127.0.0.1", mPortNr = basePort };
+            _doip.centrales.Add(_central.mSerialNr, _central);
+
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CentralStandIn.exe") + "\" \"" + folder + "\" " + basePort);
+            start.UseShellExecute = false;
+            start.RedirectStandardInput = true;
+            start.RedirectStandardOutput = true;
+            _standIn = Process.Start(start);
+            _standIn.OutputDataReceived += (s, e) => { lock (_output) _output.Add(e.Data); };
+            _standIn.BeginOutputReadLine();
+            WaitFor(() => Output("Serving") == 1);
+        }
+
+        private int Output(string part)
+        {
+            lock (_output)
+                return _output.FindAll(line => line != null && line.Contains(part)).Count;
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 300 && !condition(); i++)
+                Thread.Sleep(100);
+            Assert.True(condition());
+        }
+
+        /// <summary>
+        /// Where LogWorker saves the central's logs.
+        /// </summary>
+        private string Saved()
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "TELETASK/LOGS/" + _central.mSerialNr);
+        }
+
+        public void Dispose()
+        {
+            if (_standIn != null)
+                _standIn.Kill();
+            if (Directory.Exists(Saved()))
+                Directory.Delete(Saved(), true);
+        }
+
+        [Fact]
+        public void DownloadShowsTodayAndEarlierDaysAndFetchesEachDayOnce()
+        {
+            string folder = LogFiles.NewFolder();
+            DateTime today = DateTime.Today;
+            LogFiles.Write(Path.Combine(folder, "templog", "log1.log"),
+                LogFiles.Line(today.AddDays(-1).AddHours(12), "Info;gisteren"),
+                LogFiles.Line(today.AddMinutes(1), "Info;vandaag a"),
+                LogFiles.Line(today.AddMinutes(2), "L;A;1,2,3"));
+            LogFiles.WriteDay(folder, today.AddDays(-3));
+            LogFiles.WriteDay(folder, today.AddDays(-2));
+            StartStandIn(folder);
+            string saved = Saved();
+
+            LogWorker worker = new LogWorker(_central, null) { DoipTable = _doip, LogsLimit = 4 };
+            worker.StartDownloadCentralLogs(_central);
+            WaitFor(() => !worker.ThreadDownloadActive);
+
+            Assert.Equal(new[] { "Access", "vandaag a", today.AddDays(-2).ToString("yyyy-MM-dd") + " b", today.AddDays(-2).ToString("yyyy-MM-dd") + " a" }, LogFiles.Texts(worker.BindedLogs));
+            Assert.Equal(today.AddDays(-2).ToString("yyyy-MM-dd"), File.ReadAllLines(Path.Combine(saved, "dates.log"))[2]);
+            Assert.True(File.Exists(Path.Combine(saved, today.AddDays(-3).ToString("yyyy/MM/'doip-'dd'.log'"))));
+            Assert.Equal(2, Output("doip-"));
+
+            LogWorker again = new LogWorker(_central, null) { DoipTable = _doip };
+            again.StartDownloadCentralLogs(_central);
+            WaitFor(() => again.BindedLogs.Count == 6);
+            Assert.Equal(2, Output("doip-"));
+            again.StopAll();
+        }
+
+        [Fact]
+        public void LiveShowsLinesAgainAfterStopAndRestart()
+        {
+            StartStandIn(LogFiles.NewFolder());
+            LogWorker worker = new LogWorker(_central, new Tds_Port("127.0.0.1", _central.mPortNr + 1, _central.mSerialNr, true)) { DoipTable = _doip };
+
+            worker.StartDownLoadLive();
+            WaitFor(() => worker.ThreadLiveActive && Output("LOG 255 255") == 1);
+            _standIn.StandardInput.WriteLine("abc");
+            _standIn.StandardInput.WriteLine("L;O;1,2,3;aan");
+            WaitFor(() => worker.BindedLogs.Count == 1);
+            Assert.Equal("Output", worker.BindedLogs[0].Logniveau.ToString());
+
+            worker.StopDownloadLive();
+            Assert.False(worker.ThreadLiveActive);
+            worker.RestartDownloadLive();
+            WaitFor(() => worker.ThreadLiveActive && Output("LOG 255 255") == 2);
+            _standIn.StandardInput.WriteLine("WARNING;weer online");
+            WaitFor(() => worker.BindedLogs.Count == 2);
+            Assert.Equal("weer online", worker.BindedLogs[0].Logniveau.ToString());
+            worker.StopAll();
+        }
+    }
+}
