@@ -787,15 +787,9 @@ namespace Log_DataNet2
         private List<DateTime> RetrieveNewerDates(string basehttp, DateTime firstLogDate)
         {
             _main.CrossThreadChangeStatusText(string.Format("Starting download of log files."), 0);
-            try
-            {
-                string html = SendHttpRequest(basehttp + "/cgi-bin/logdir.cgi");
-                return ProcessHtmlLog(basehttp, html, firstLogDate);
-            }
-            catch (Exception)
-            {
-                return new List<DateTime>();
-            }
+            // A failed request reaches LogPrevious, which reports it on the status line.
+            string html = SendHttpRequest(basehttp + "/cgi-bin/logdir.cgi");
+            return ProcessHtmlLog(basehttp, html, firstLogDate);
         }
 
         /// <summary>

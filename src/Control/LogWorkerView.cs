@@ -603,7 +603,7 @@ namespace Log_DataNet2.Control
             // progress bar. This failure message is also suppressed after a central stop, so the
             // stop notice stays visible.
             if (status != "")
-                if (!(status == "Failed to get list of log files." && tslblStatus.Text == "Loading from central has stopped"))
+                if (!(status == "Failed to get list of log files." && tslblStatus.Text == "Status: Loading from central has stopped"))
                     tslblStatus.Text = String.Format("Status: {0}", status);
 
             // A progress of -1 means leave the bar alone. Values over 100 are capped to 100, so a

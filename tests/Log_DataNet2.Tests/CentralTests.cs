@@ -5,8 +5,10 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Windows.Forms;
 using be.teletask.communication.socket;
 using be.teletask.nbtfile.doip;
+using Log_DataNet2.Control;
 using Xunit;
 
 namespace Log_DataNet2.Tests
@@ -21,7 +23,10 @@ namespace Log_DataNet2.Tests
         private CentralUnit _central;
         private DoipTable _doip = new DoipTable();
 
-        private void StartStandIn(string folder)
+        /// <summary>
+        /// A central on a free loopback port, with nothing listening yet.
+        /// </summary>
+        private int NewCentral()
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
@@ -29,6 +34,12 @@ namespace Log_DataNet2.Tests
             free.Stop();
             _central = new CentralUnit { mSerialNr = new Random().Next(100000000, 999999999).ToString(), mName = "Test", mIpAdres = "127.0.0.1", mPortNr = basePort };
             _doip.centrales.Add(_central.mSerialNr, _central);
+            return basePort;
+        }
+
+        private void StartStandIn(string folder)
+        {
+            int basePort = NewCentral();
 
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CentralStandIn.exe") + "\" \"" + folder + "\" " + basePort);
             start.UseShellExecute = false;
@@ -97,6 +108,38 @@ namespace Log_DataNet2.Tests
             WaitFor(() => again.BindedLogs.Count == 6);
             Assert.Equal(2, Output("doip-"));
             again.StopAll();
+        }
+
+        [Fact]
+        public void DownloadReportsAMissingCentralAndStopsOnCancel()
+        {
+            NewCentral();
+            LogWorker worker = new LogWorker(_central, null) { DoipTable = _doip };
+            LogWorkerView view = (LogWorkerView)worker.View;
+            using (Form form = new Form())
+            {
+                form.Controls.Add(view);
+                form.Show();
+                ToolStrip status = (ToolStrip)view.Controls.Find("toolStrip1", true)[0];
+                worker.StartDownloadCentralLogs(_central);
+                WaitFor(() => { Application.DoEvents(); return status.Items["tslblStatus"].Text == "Status: Failed to get list of log files."; });
+
+                string folder = LogFiles.NewFolder();
+                LogFiles.WriteDay(folder, DateTime.Today.AddDays(-3));
+                LogFiles.WriteDay(folder, DateTime.Today.AddDays(-2));
+                _doip.centrales.Clear();
+                StartStandIn(folder);
+                worker.StartDownloadCentralLogs(_central);
+                WaitFor(() => { Application.DoEvents(); return File.Exists(Path.Combine(Saved(), "dates.log")); });
+                status.Items["tsBtnCancel"].PerformClick();
+                for (int i = 0; i < 30; i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(100);
+                }
+                Assert.Equal("Status: Loading from central has stopped", status.Items["tslblStatus"].Text);
+                Assert.Equal(1, Output("doip-"));
+            }
         }
 
         [Fact]
