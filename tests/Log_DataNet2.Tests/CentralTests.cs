@@ -39,7 +39,7 @@ namespace Log_DataNet2.Tests
 
         private void StartStandIn(string folder)
         {
-            int basePort = NewCentral();
+            int basePort = _central == null ? NewCentral() : _central.mPortNr;
 
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CentralStandIn.exe") + "\" \"" + folder + "\" " + basePort);
             start.UseShellExecute = false;
@@ -127,7 +127,6 @@ namespace Log_DataNet2.Tests
                 string folder = LogFiles.NewFolder();
                 LogFiles.WriteDay(folder, DateTime.Today.AddDays(-3));
                 LogFiles.WriteDay(folder, DateTime.Today.AddDays(-2));
-                _doip.centrales.Clear();
                 StartStandIn(folder);
                 worker.StartDownloadCentralLogs(_central);
                 WaitFor(() => { Application.DoEvents(); return File.Exists(Path.Combine(Saved(), "dates.log")); });
