@@ -16,7 +16,7 @@ namespace Log_DataNet2
         {
             DoipTable doip = new DoipTable();
             CentralUnit central = null;
-            LogWorker worker = null;
+            LogWorker worker;
             if (args.Length == 4)
             {
                 central = new CentralUnit { mSerialNr = args[0], mName = args[1], mIpAdres = args[2], mPortNr = int.Parse(args[3]) };
@@ -27,7 +27,6 @@ namespace Log_DataNet2
                 worker = new LogWorker();
             worker.DoipTable = doip;
 
-            Application.EnableVisualStyles();
             Form form = new Form();
             form.Text = "Log_DataNet2";
             form.Size = new System.Drawing.Size(900, 600);
