@@ -7,7 +7,8 @@ using Log_DataNet2.Control;
 namespace Log_DataNet2
 {
     /// <summary>
-    /// Start: Log_DataNet2.exe [serial name address port] shows one LogWorker's view in a window.
+    /// Start: Log_DataNet2.exe [serial name address port] shows a LogWorker's view in a window; each
+    /// menu item stops the current worker and loads into a new one.
     /// </summary>
     static class Program
     {
@@ -16,28 +17,41 @@ namespace Log_DataNet2
         {
             DoipTable doip = new DoipTable();
             CentralUnit central = null;
-            LogWorker worker;
             if (args.Length == 4)
             {
                 central = new CentralUnit { mSerialNr = args[0], mName = args[1], mIpAdres = args[2], mPortNr = int.Parse(args[3]) };
                 doip.centrales.Add(central.mSerialNr, central);
-                worker = new LogWorker(central, new Tds_Port(central.mIpAdres, central.mPortNr + 1, central.mSerialNr, true));
             }
-            else
-                worker = new LogWorker();
-            worker.DoipTable = doip;
 
             Form form = new Form();
             form.Text = "Log_DataNet2";
             form.Size = new System.Drawing.Size(900, 600);
+            LogWorker worker = null;
+            // Every load gets its own worker and view: the current one is stopped and taken out first.
+            Func<LogWorker> newWorker = () =>
+            {
+                if (worker != null)
+                {
+                    worker.StopAll();
+                    form.Controls.Remove((LogWorkerView)worker.View);
+                }
+                if (central != null)
+                    worker = new LogWorker(central, new Tds_Port(central.mIpAdres, central.mPortNr + 1, central.mSerialNr, true));
+                else
+                    worker = new LogWorker();
+                worker.DoipTable = doip;
+                LogWorkerView view = (LogWorkerView)worker.View;
+                view.LogWorkerViewCloseEvent += (lw, mustClose) => form.Close();
+                form.Controls.Add(view);
+                view.BringToFront();
+                return worker;
+            };
+            newWorker();
             MenuStrip menu = new MenuStrip();
-            menu.Items.Add("Open files...", null, (s, e) => worker.StartDownloadFiles());
-            menu.Items.Add("Open folder...", null, (s, e) => worker.StartDownloadDirectory());
-            menu.Items.Add("Download from central", null, (s, e) => worker.StartDownloadCentralLogs(central)).Enabled = central != null;
-            menu.Items.Add("Live", null, (s, e) => worker.StartDownLoadLive()).Enabled = central != null;
-            LogWorkerView view = (LogWorkerView)worker.View;
-            view.LogWorkerViewCloseEvent += (lw, mustClose) => form.Close();
-            form.Controls.Add(view);
+            menu.Items.Add("Open files...", null, (s, e) => newWorker().StartDownloadFiles());
+            menu.Items.Add("Open folder...", null, (s, e) => newWorker().StartDownloadDirectory());
+            menu.Items.Add("Download from central", null, (s, e) => newWorker().StartDownloadCentralLogs(central)).Enabled = central != null;
+            menu.Items.Add("Live", null, (s, e) => newWorker().StartDownLoadLive()).Enabled = central != null;
             form.Controls.Add(menu);
             form.MainMenuStrip = menu;
             form.FormClosed += (s, e) => worker.StopAll();

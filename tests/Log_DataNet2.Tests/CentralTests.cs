@@ -142,6 +142,36 @@ namespace Log_DataNet2.Tests
         }
 
         [Fact]
+        public void StartShowsEachMenuItemsEntriesInANewView()
+        {
+            string folder = LogFiles.NewFolder();
+            LogFiles.Write(Path.Combine(folder, "templog", "log1.log"), LogFiles.Line(DateTime.Today.AddMinutes(1), "Info;vandaag"));
+            LogFiles.WriteDay(folder, DateTime.Today.AddDays(-2));
+            StartStandIn(folder);
+            Thread program = new Thread(() => typeof(LogWorker).Assembly.EntryPoint.Invoke(null, new object[] { new[] { _central.mSerialNr, "Test", "127.0.0.1", _central.mPortNr.ToString() } }));
+            program.SetApartmentState(ApartmentState.STA);
+            program.Start();
+            Form form = null;
+            WaitFor(() => (form = Application.OpenForms.Count == 1 ? Application.OpenForms[0] : null) != null && form.IsHandleCreated);
+            Func<int> rows = () => (int)form.Invoke(new Func<int>(() => ((DataGridView)form.Controls.Find("dtgTotaal", true)[0]).Rows.Count));
+            Action<int> click = item => form.Invoke(new Action(() => form.MainMenuStrip.Items[item].PerformClick()));
+
+            click(2);
+            WaitFor(() => rows() == 3);
+            click(2);
+            WaitFor(() => Output("logdir.cgi") == 2);
+            Thread.Sleep(3000);
+            Assert.Equal(3, rows());
+
+            click(3);
+            WaitFor(() => Output("LOG 255 255") == 1);
+            _standIn.StandardInput.WriteLine("Info;live");
+            WaitFor(() => rows() == 1);
+            form.Invoke(new Action(form.Close));
+            program.Join();
+        }
+
+        [Fact]
         public void LiveShowsLinesAgainAfterStopAndRestart()
         {
             StartStandIn(LogFiles.NewFolder());
