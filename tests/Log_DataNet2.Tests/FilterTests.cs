@@ -60,6 +60,7 @@ namespace Log_DataNet2.Tests
             Assert.True(right.FilterColl.IsDateFilterActive);
             Assert.Equal(new DateTime(2026, 1, 1), right.FilterColl.DateFrom.Date);
             Assert.Equal(new DateTime(2026, 2, 1), right.FilterColl.DateUntil.Date);
+            right.Close();
         }
     }
 }
