@@ -27,13 +27,13 @@ namespace Log_DataNet2
             form.Text = "Log_DataNet2";
             form.Size = new System.Drawing.Size(900, 600);
             LogWorker worker = null;
-            // Every load gets its own worker and view: the current one is stopped and taken out first.
+            // Every load gets its own worker and view: the current one is stopped and disposed first.
             Func<LogWorker> newWorker = () =>
             {
                 if (worker != null)
                 {
                     worker.StopAll();
-                    form.Controls.Remove((LogWorkerView)worker.View);
+                    ((LogWorkerView)worker.View).Dispose();
                 }
                 if (central != null)
                     worker = new LogWorker(central, new Tds_Port(central.mIpAdres, central.mPortNr + 1, central.mSerialNr, true));
