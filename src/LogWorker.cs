@@ -439,7 +439,6 @@ namespace Log_DataNet2
                     // thread until the port is activated.
                     OpenDownloadLive(i);
                     b_HasRestart = true;
-                    _logLiveOnline = true;
                     _main.CrossThreadChangeLiveConnection(_logLiveOnline);
                 }
             }
@@ -456,7 +455,6 @@ namespace Log_DataNet2
             {
                 OpenDownloadLive();
                 b_HasRestart = true;
-                _logLiveOnline = true;
                 _main.CrossThreadChangeLiveConnection(_logLiveOnline);
             }
         }
@@ -467,11 +465,12 @@ namespace Log_DataNet2
             // close are ignored.
             _logLiveOnline = false;
             _bDownloadLiveKeepAlive = false;
-            // Only ports that report themselves activated are closed, the constructor's port too;
-            // exceptions from closing are swallowed so the remaining ports still get closed.
+            // Every port is closed, the constructor's port too, also one still waiting for
+            // activation; exceptions from closing are swallowed so the remaining ports still get
+            // closed.
             foreach (Tds_Port poort in new List<Tds_Port>(_poorten) { _poort })
             {
-                if (poort != null && poort.mActivated)
+                if (poort != null)
                 {
                     try
                     {
@@ -865,7 +864,7 @@ namespace Log_DataNet2
         /// </summary>
         private void ProcessHtmlData(string line, ref int year, ref int month, ref List<DateTime> newerDates, DateTime firstLogDate)
         {
-            string dayString = line.Trim().Split(new char[] {' '})[1];
+            string dayString = line.Trim().Split(new char[] {' '}, StringSplitOptions.RemoveEmptyEntries)[1];
             dayString = dayString.Replace("doip-", "");
             dayString = dayString.Replace(".log", "");
             int day = int.Parse(dayString);
@@ -878,8 +877,8 @@ namespace Log_DataNet2
 
         /// <summary>
         /// dates.log is rewritten after each saved day, so the next run continues from the last day
-        /// processed. The stop flag is checked both before and after each day so that dates.log is
-        /// not advanced when a stop comes during a download.
+        /// processed. The stop flag is checked both before and after each day, and a day that
+        /// failed ends the run, so that dates.log is not advanced past a day that was not saved.
         /// </summary>
         private void RunThroughDates(string basehttp, List<DateTime> newerDates, DirectoryInfo di)
         {
@@ -888,8 +887,7 @@ namespace Log_DataNet2
             {
                 if (!_bDownloadCentralKeepAlive)
                     break;
-                RunThroughLog(dt, basehttp, di);
-                if (!_bDownloadCentralKeepAlive)
+                if (!RunThroughLog(dt, basehttp, di) || !_bDownloadCentralKeepAlive)
                     break;
                 WriteLastLogDate(dt, di);
                 // Progress by position in the list, e.g. the 3rd of 12 days (index 2) shows 16%.
@@ -902,32 +900,36 @@ namespace Log_DataNet2
 
         /// <summary>
         /// The remote path and the local path use the same year/month/doip-dd.log layout. Example:
-        /// 5 March 2015 maps to 2015/03/doip-05.log under both roots.
+        /// 5 March 2015 maps to gui_data/logs/2015/03/doip-05.log on the central and
+        /// 2015/03/doip-05.log locally. Returns false when the day was not saved.
         /// </summary>
-        private void RunThroughLog(DateTime dt, string basehttp, DirectoryInfo di)
+        private bool RunThroughLog(DateTime dt, string basehttp, DirectoryInfo di)
         {
             try
             {
                 _main.CrossThreadChangeStatusText(string.Format("Processing log from {0}.", dt.ToShortDateString()), -1);
-                string url = basehttp + "/gui_data/{0}/{1}/doip-{2}{3}";
+                string url = basehttp + "/gui_data/logs/{0}/{1}/doip-{2}{3}";
                 url = string.Format(url, dt.Year, dt.Month.ToString("00"), dt.Day.ToString("00"), ".log");
+                // A day that was not received is null and fails below, so no file is saved.
                 List<string> text = GetLogData(dt, url, di,basehttp);    
                 string basepath = di.FullName + "/{0}/{1}/doip-{2}{3}";
                 string path = string.Format(basepath, dt.Year, dt.Month.ToString("00"), dt.Day.ToString("00"), ".log");
                 File.WriteAllLines(path, text.ToArray());
                 _main.CrossThreadChangeStatusText(string.Format("Log has been saved to {0}",path), -1);
                 System.Threading.Thread.Sleep(500);
+                return true;
             }
             catch (Exception ex)
             {
                 _main.CrossThreadChangeStatusText(string.Format("Failed to receive log for {0}", dt.ToShortDateString()), -1);
                 Console.WriteLine("Failed to receive log file for: " + basehttp + ", date = " + dt.ToShortDateString());
+                return false;
             }
         }
 
         /// <summary>
         /// Before saving, makes room on disk and creates the year/month folder that RunThroughLog
-        /// writes into.
+        /// writes into. Returns null when nothing was received.
         /// </summary>
         private List<string> GetLogData(DateTime dt, string url, DirectoryInfo di, string basehttp )
         {
@@ -947,7 +949,7 @@ namespace Log_DataNet2
             catch (Exception e)
             {
             }
-            return new List<string>();
+            return null;
         }
 
         /// <summary>
@@ -962,9 +964,11 @@ namespace Log_DataNet2
             {
                 obrReq = (HttpWebRequest)WebRequest.Create(url);
                 obrReq.Proxy = new WebProxy();
-                obrResp = (HttpWebResponse)obrReq.GetResponse();
-                obrSR = new StreamReader(obrResp.GetResponseStream());
-                return obrSR.ReadToEnd();
+                using (obrResp = (HttpWebResponse)obrReq.GetResponse())
+                {
+                    obrSR = new StreamReader(obrResp.GetResponseStream());
+                    return obrSR.ReadToEnd();
+                }
             }
             catch (Exception ex)
             {
@@ -1041,7 +1045,7 @@ namespace Log_DataNet2
                             return;
                         }
                         DeleteOlderFromLog(endDate, di.FullName + "\\devices");
-                        Directory.Delete(di.FullName + "\\" + year + "\\" + month, true);
+                        Directory.Delete(di.FullName + "\\" + year + "\\" + month.ToString("00"), true);
                         // December is the last month of the year, so the year folder is removed
                         // with it.
                         if (month == 12)
@@ -1250,7 +1254,7 @@ namespace Log_DataNet2
 
         /// <summary>
         /// Bypasses the HTTP cache so that a file the central keeps writing to is always fetched
-        /// fresh. Any failure returns an empty array, never null, so callers see an empty log.
+        /// fresh. Any failure returns null, so callers can tell it from an empty log.
         /// </summary>
         private byte[] DownloadDataSync(string url)
         {
@@ -1267,7 +1271,7 @@ namespace Log_DataNet2
             catch (Exception e)
             {
             }
-            return new byte[0];
+            return null;
         }
 
         /* --------- END DOWNLOAD CENTRAL ------------*/

@@ -210,10 +210,17 @@ namespace Log_DataNet2
             return OpenDeviceFolder(di);
         }
 
+        /// <summary>
+        /// The caller filters the result through CanAddLogToList, so the count and the paging
+        /// bounds of an earlier load are reset too.
+        /// </summary>
         public static List<Log> OpenLog(string file, DoipTable doip, int toLoad)
         {
             ToLoad = toLoad;
             Doip = doip;
+            _logsCount = 0;
+            _logOldest = null;
+            _logNewest = null;
             return OpenLog(file);
         }
 
@@ -496,9 +503,8 @@ namespace Log_DataNet2
 
                     if (logsTemp != null)
                     {
-                        // Backward mode reverses each file so entries run newest first and keeps
-                        // every accepted entry of that file, which can push the result past ToLoad
-                        // before the break below.
+                        // Backward mode reverses each file so entries run newest first;
+                        // CanAddLogToList accepts no more than ToLoad entries.
                         if (_goBackward)
                         {
                             logsTemp.Reverse();
@@ -512,7 +518,7 @@ namespace Log_DataNet2
                             // Forward mode keeps the first ToLoad accepted entries of the file,
                             // then reverses them so the batch is also newest first.
                             List<Log> list = new List<Log>(logsTemp.FindAll(LogLoader.CanAddLogToList));
-                            if (list.Count > ToLoad)
+                            if (ToLoad > -1 && list.Count > ToLoad)
                             {
                                 list.RemoveRange(ToLoad, list.Count - ToLoad);
                             }
@@ -520,8 +526,7 @@ namespace Log_DataNet2
                             list.Reverse();
 
                             // When tempSendBack is given, batches go to the caller and logs stays
-                            // empty, so the progress stays at 0 and the ToLoad break never fires;
-                            // every file is then read.
+                            // empty; the progress and the ToLoad break count the accepted entries.
                             if (tempSendBack == null)
                                 logs.AddRange(list);
                             else
@@ -534,31 +539,33 @@ namespace Log_DataNet2
 
                     totalLineCount += files[fileFullName];
                     
-                    // ToLoad of zero throws DivideByZeroException here, and the catch below
-                    // swallows it, ending the load with whatever was gathered; with ToLoad of -1
-                    // the percentage is negative.
-                    Int64 processedPercent = (logs.Count * 100) / ToLoad;
+                    // Progress by accepted entries against the limit; with no limit (-1) or
+                    // a limit of zero, by the bytes of the files read.
+                    Int64 processedPercent = ToLoad > 0 ? (_logsCount * 100) / ToLoad : (totalLineCount * 100) / Math.Max(totalSize, 1);
                     if (_progressCallBack != null)
                         _progressCallBack(new KeyValuePair<string, int>("Processing logs", (int)processedPercent));
 
                     // The limit is checked only after a whole file, so the stop happens between
                     // files, not mid-file.
-                    if (ToLoad > -1 && logs.Count >= ToLoad)
+                    if (ToLoad > -1 && _logsCount >= ToLoad)
                     {
                         break;
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Threading.ThreadAbortException))
             {
+                // A stop aborts the loading thread and is no failure; any other error is reported
+                // to the caller's progress callback.
                 Console.WriteLine(ex.Message);
+                if (_progressCallBack != null)
+                    _progressCallBack(new KeyValuePair<string, int>("Failed to load logs.", 0));
             }
         }
 
         /// <summary>
-        /// Counts an entry toward the limit only when ToLoad is -1; with a real limit _logsCount is
-        /// never incremented here, so the "_logsCount &gt;= ToLoad" check only fires if ToLoad is
-        /// zero.
+        /// Counts every accepted entry toward the limit; ToLoad of -1 sets no limit. When paging,
+        /// only entries beyond the bounds already shown are accepted.
         /// </summary>
         public static bool CanAddLogToList(Log log)
         {
@@ -566,12 +573,7 @@ namespace Log_DataNet2
             {
                 return false;
             }
-            else if (ToLoad == -1)
-            {
-                _logsCount++;
-                return true;
-            }
-            else if (_logsCount >= ToLoad)
+            else if (ToLoad > -1 && _logsCount >= ToLoad)
             {
                 return false;
             }
@@ -579,16 +581,17 @@ namespace Log_DataNet2
             {
                 if (_goBackward)
                 {
-                    if (_logOldest.Ticks.CompareTo(log.Ticks) < 0)
+                    if (_logOldest.Ticks.CompareTo(log.Ticks) <= 0)
                         return false;
                 }
                 else
                 {
-                    if (_logNewest.Ticks.CompareTo(log.Ticks) > 0)
+                    if (_logNewest.Ticks.CompareTo(log.Ticks) >= 0)
                         return false;
                 }
             }
 
+            _logsCount++;
             return true;
         }
 
@@ -671,17 +674,19 @@ namespace Log_DataNet2
                 }
                 else if (fi.Extension == ".zip")
                 {
-                    ZipFile zf = new ICSharpCode.SharpZipLib.Zip.ZipFile(file);
-                    int entry;
-                    // Only the entry named "today.log" is read from a zip; any other entries are
-                    // ignored.
-                    entry = zf.FindEntry("today.log", true);
-                    if (entry > -1)
+                    using (ZipFile zf = new ICSharpCode.SharpZipLib.Zip.ZipFile(file))
                     {
-                        Stream s = zf.GetInputStream(zf.GetEntry("today.log"));
-                        if (s != null)
+                        int entry;
+                        // Only the entry named "today.log" is read from a zip; any other entries
+                        // are ignored.
+                        entry = zf.FindEntry("today.log", true);
+                        if (entry > -1)
                         {
-                            return ProcessStream(s);
+                            Stream s = zf.GetInputStream(zf.GetEntry("today.log"));
+                            if (s != null)
+                            {
+                                return ProcessStream(s);
+                            }
                         }
                     }
                 }

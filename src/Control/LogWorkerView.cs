@@ -219,7 +219,6 @@ namespace Log_DataNet2.Control
             this.mnuBtnSetFilterLoaded.Size = new System.Drawing.Size(152, 22);
             this.mnuBtnSetFilterLoaded.Text = "Loaded Data";
             this.mnuBtnSetFilterLoaded.ToolTipText = "Will filter data that is loaded.\r\nThis option is only available when there is no incoming data.";
-            this.mnuBtnSetFilterLoaded.Visible = false;
             // 
             // mnuBtnStatus
             // 
@@ -448,11 +447,11 @@ namespace Log_DataNet2.Control
                         System.Windows.Forms.ContextMenu cmstrip = new System.Windows.Forms.ContextMenu(
                         new System.Windows.Forms.MenuItem[] { new System.Windows.Forms.MenuItem(l.GetLogLine()) });
 
-                            // The point comes from Datagrid_MouseClick, so the menu only shows
-                            // once a right click has been recorded there. When p is still null,
-                            // the row is selected and the line is printed but no menu appears.
-                            if (p != null)
-                                cmstrip.Show(dtg, p.Value);
+                            // The menu shows where this click was, from the cell's place in the
+                            // grid. Show returns once the menu has closed, so it is disposed then.
+                            Rectangle cell = dtg.GetCellDisplayRectangle(e.ColumnIndex, row, false);
+                            cmstrip.Show(dtg, new Point(cell.X + e.X, cell.Y + e.Y));
+                            cmstrip.Dispose();
                     }
                 }
             }
@@ -462,8 +461,7 @@ namespace Log_DataNet2.Control
         {
             if (e.Button == MouseButtons.Right)
             {
-                // Stores the click position for the context menu in dtgTotaal_CellMouseClick. A
-                // left click clears it.
+                // Stores the position of the last right click. A left click clears it.
                 p = e.Location;
             }
             else
@@ -706,6 +704,8 @@ namespace Log_DataNet2.Control
             {
                 Console.WriteLine("aborted");
             }
+            // A modal form is not disposed when it closes.
+            f.Dispose();
         }
 
         private void ResetAll()

@@ -89,12 +89,14 @@ namespace CentralStandIn
         }
 
         /// <summary>
-        /// The day files of every YYYY/MM folder, in ascending order.
+        /// The day files of every logs/YYYY/MM folder, in ascending order.
         /// </summary>
         private static string LogDir()
         {
             StringBuilder sb = new StringBuilder();
-            List<string> years = new List<string>(Directory.GetDirectories(_folder, "????"));
+            if (!Directory.Exists(Path.Combine(_folder, "logs")))
+                return "";
+            List<string> years = new List<string>(Directory.GetDirectories(Path.Combine(_folder, "logs"), "????"));
             years.Sort();
             foreach (string year in years)
             {
@@ -102,19 +104,22 @@ namespace CentralStandIn
                 months.Sort();
                 foreach (string month in months)
                 {
-                    sb.Append("/mnt/flash/gui_data/" + Path.GetFileName(year) + "/" + Path.GetFileName(month) + ":\n");
+                    sb.Append("/mnt/gui_data/logs/" + Path.GetFileName(year) + "/" + Path.GetFileName(month) + ":\n");
                     AppendFiles(sb, month);
                 }
             }
             return sb.ToString();
         }
 
+        /// <summary>
+        /// One line a file: its size in a column of its own, then its name.
+        /// </summary>
         private static void AppendFiles(StringBuilder sb, string folder)
         {
             List<string> files = new List<string>(Directory.GetFiles(folder));
             files.Sort();
             foreach (string file in files)
-                sb.Append(new FileInfo(file).Length + " " + Path.GetFileName(file) + "\n");
+                sb.AppendFormat("{0,-10} {1}\n", new FileInfo(file).Length, Path.GetFileName(file));
         }
 
         private static void AcceptLive(TcpListener live)

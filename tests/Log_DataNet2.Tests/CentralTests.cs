@@ -89,8 +89,10 @@ namespace Log_DataNet2.Tests
                 LogFiles.Line(today.AddDays(-1).AddHours(12), "Info;gisteren"),
                 LogFiles.Line(today.AddMinutes(1), "Info;vandaag a"),
                 LogFiles.Line(today.AddMinutes(2), "L;A;1,2,3"));
-            LogFiles.WriteDay(folder, today.AddDays(-3));
-            LogFiles.WriteDay(folder, today.AddDays(-2));
+            LogFiles.WriteDay(Path.Combine(folder, "logs"), today.AddDays(-3));
+            LogFiles.WriteDay(Path.Combine(folder, "logs"), today.AddDays(-2));
+            // Listed as yesterday, but not served under yesterday's name: that day fails.
+            LogFiles.Write(Path.Combine(folder, "logs", today.AddDays(-1).ToString("yyyy/MM/'doip-'dd'.log.log'")), LogFiles.Line(today.AddDays(-1), "Info;nooit"));
             StartStandIn(folder);
             string saved = Saved();
 
@@ -101,12 +103,13 @@ namespace Log_DataNet2.Tests
             Assert.Equal(new[] { "Access", "vandaag a", today.AddDays(-2).ToString("yyyy-MM-dd") + " b", today.AddDays(-2).ToString("yyyy-MM-dd") + " a" }, LogFiles.Texts(worker.BindedLogs));
             Assert.Equal(today.AddDays(-2).ToString("yyyy-MM-dd"), File.ReadAllLines(Path.Combine(saved, "dates.log"))[2]);
             Assert.True(File.Exists(Path.Combine(saved, today.AddDays(-3).ToString("yyyy/MM/'doip-'dd'.log'"))));
-            Assert.Equal(2, Output("doip-"));
+            Assert.False(File.Exists(Path.Combine(saved, today.AddDays(-1).ToString("yyyy/MM/'doip-'dd'.log'"))));
+            Assert.Equal(3, Output("doip-"));
 
             LogWorker again = new LogWorker(_central, null) { DoipTable = _doip };
             again.StartDownloadCentralLogs(_central);
             WaitFor(() => again.BindedLogs.Count == 6);
-            Assert.Equal(2, Output("doip-"));
+            Assert.Equal(4, Output("doip-"));
             again.StopAll();
         }
 
@@ -125,8 +128,8 @@ namespace Log_DataNet2.Tests
                 WaitFor(() => { Application.DoEvents(); return status.Items["tslblStatus"].Text == "Status: Failed to get list of log files."; });
 
                 string folder = LogFiles.NewFolder();
-                LogFiles.WriteDay(folder, DateTime.Today.AddDays(-3));
-                LogFiles.WriteDay(folder, DateTime.Today.AddDays(-2));
+                LogFiles.WriteDay(Path.Combine(folder, "logs"), DateTime.Today.AddDays(-3));
+                LogFiles.WriteDay(Path.Combine(folder, "logs"), DateTime.Today.AddDays(-2));
                 StartStandIn(folder);
                 worker.StartDownloadCentralLogs(_central);
                 WaitFor(() => { Application.DoEvents(); return File.Exists(Path.Combine(Saved(), "dates.log")); });
@@ -146,7 +149,7 @@ namespace Log_DataNet2.Tests
         {
             string folder = LogFiles.NewFolder();
             LogFiles.Write(Path.Combine(folder, "templog", "log1.log"), LogFiles.Line(DateTime.Today.AddMinutes(1), "Info;vandaag"));
-            LogFiles.WriteDay(folder, DateTime.Today.AddDays(-2));
+            LogFiles.WriteDay(Path.Combine(folder, "logs"), DateTime.Today.AddDays(-2));
             StartStandIn(folder);
             Thread program = new Thread(() => typeof(LogWorker).Assembly.EntryPoint.Invoke(null, new object[] { new[] { _central.mSerialNr, "Test", "127.0.0.1", _central.mPortNr.ToString() } }));
             program.SetApartmentState(ApartmentState.STA);
@@ -174,9 +177,12 @@ namespace Log_DataNet2.Tests
         [Fact]
         public void LiveShowsLinesAgainAfterStopAndRestart()
         {
-            StartStandIn(LogFiles.NewFolder());
+            NewCentral();
             LogWorker worker = new LogWorker(_central, new Tds_Port("127.0.0.1", _central.mPortNr + 1, _central.mSerialNr, true)) { DoipTable = _doip };
+            worker.RestartDownloadLive();
+            Assert.False(worker.ThreadLiveActive);
 
+            StartStandIn(LogFiles.NewFolder());
             worker.StartDownLoadLive();
             WaitFor(() => worker.ThreadLiveActive && Output("LOG 255 255") == 1);
             _standIn.StandardInput.WriteLine("abc");

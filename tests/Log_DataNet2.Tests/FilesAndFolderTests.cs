@@ -83,6 +83,10 @@ namespace Log_DataNet2.Tests
                 new List<FileSystemInfo> { new DirectoryInfo(central) }, new FilterCollection());
 
             Assert.Equal(new[] { "2026-01-02 b", "2026-01-02 a", "2025-12-31 b", "2025-12-31 a" }, LogFiles.Texts(logs));
+            List<List<Log>> batches = new List<List<Log>>();
+            LogLoader.Load(NoProgress, batches.Add, doip, 2, new List<FileSystemInfo> { new DirectoryInfo(central) }, new FilterCollection());
+            Assert.Equal(new[] { "2026-01-02 b", "2026-01-02 a" }, LogFiles.Texts(batches[0]));
+            Assert.Single(batches);
             Assert.Empty(LogLoader.Load(NoProgress, new DoipTable(), 100,
                 new List<FileSystemInfo> { new DirectoryInfo(central) }, new FilterCollection()));
         }
@@ -96,13 +100,15 @@ namespace Log_DataNet2.Tests
                 lines.Add(LogFiles.Line(new DateTime(2026, 3, 5, 10, i, 0), "Info;" + i));
             List<FileSystemInfo> files = new List<FileSystemInfo> { new FileInfo(LogFiles.Write(Path.Combine(folder, "a.log"), lines.ToArray())) };
 
-            List<Log> first = LogLoader.Load(NoProgress, new DoipTable(), 4, files, new FilterCollection()).GetRange(0, 4);
-            List<Log> back = LogLoader.LoadPaged(NoProgress, new DoipTable(), 4, files, first[3], first[0], true, new FilterCollection()).GetRange(0, 4);
+            List<Log> first = LogLoader.Load(NoProgress, new DoipTable(), 4, files, new FilterCollection());
+            List<Log> back = LogLoader.LoadPaged(NoProgress, new DoipTable(), 4, files, first[3], first[0], true, new FilterCollection());
             List<Log> forward = LogLoader.LoadPaged(NoProgress, new DoipTable(), 4, files, back[3], back[0], false, new FilterCollection());
+            List<Log> allForward = LogLoader.LoadPaged(NoProgress, new DoipTable(), -1, files, back[3], back[2], false, new FilterCollection());
 
             Assert.Equal(new[] { "9", "8", "7", "6" }, LogFiles.Texts(first));
-            Assert.Equal(new[] { "6", "5", "4", "3" }, LogFiles.Texts(back));
+            Assert.Equal(new[] { "5", "4", "3", "2" }, LogFiles.Texts(back));
             Assert.Equal(new[] { "9", "8", "7", "6" }, LogFiles.Texts(forward));
+            Assert.Equal(new[] { "9", "8", "7", "6", "5", "4" }, LogFiles.Texts(allForward));
         }
     }
 }
