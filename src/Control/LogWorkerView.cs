@@ -43,14 +43,14 @@ namespace Log_DataNet2.Control
 
         public event LogWorkerViewCloseDelegate LogWorkerViewCloseEvent
         {
-            add { bd += value; }
-            remove { bd -= value; }
+            add { _logWorkerViewCloseEvent += value; }
+            remove { _logWorkerViewCloseEvent -= value; }
         }
-        private LogWorkerViewCloseDelegate bd; //This is a delegate refering to the delegate: LogWorkerViewCloseDelegate
+        private LogWorkerViewCloseDelegate _logWorkerViewCloseEvent; //This is a delegate refering to the delegate: LogWorkerViewCloseDelegate
 
-        private Point? p; //Location for the contextmenu
+        private Point? _rightClickLocation; //Location of the last right click
 
-        private string bf;
+        private string _header;
 
         public LogWorkerView()
         {
@@ -364,9 +364,9 @@ namespace Log_DataNet2.Control
         /*************************************/
         private void mnuBtnClose_Click(object sender, EventArgs e)
         {
-            // This throws if nobody has subscribed to LogWorkerViewCloseEvent, because bd is null
-            // until a handler is added.
-            bd(_logWorker, true);
+            // This throws if nobody has subscribed to LogWorkerViewCloseEvent, because its delegate
+            // is null until a handler is added.
+            _logWorkerViewCloseEvent(_logWorker, true);
         }
 
         private void mnuBtnSetFilter_DropDownOpening(object sender, EventArgs e)
@@ -462,11 +462,11 @@ namespace Log_DataNet2.Control
             if (e.Button == MouseButtons.Right)
             {
                 // Stores the position of the last right click. A left click clears it.
-                p = e.Location;
+                _rightClickLocation = e.Location;
             }
             else
             {
-                p = null;
+                _rightClickLocation = null;
             }
         }
 
@@ -484,10 +484,10 @@ namespace Log_DataNet2.Control
         /******************************/
         public string Header
         {
-            get { return bf; }
+            get { return _header; }
             set
             {
-                this.bf = value;
+                this._header = value;
                 // LogWorker sets the header from its loading threads.
                 if (this.InvokeRequired)
                     this.Invoke(new MethodInvoker(() => this.mnuTxtHeader.Text = value));
