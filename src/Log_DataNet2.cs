@@ -32,8 +32,7 @@ namespace Log_DataNet2
             {
                 // Field 0 is milliseconds since the Unix epoch in UTC; for example 1000 gives
                 // 1970-01-01 00:00:01 UTC before conversion to local time.
-                DateTime datetime = standaard;
-                datetime = datetime.AddMilliseconds(long.Parse(sLogArray[0]));
+                DateTime datetime = standaard.AddMilliseconds(long.Parse(sLogArray[0]));
                 Time = new LogDateTime(datetime.ToLocalTime());
                 // Ticks keeps the raw millisecond value, not DateTime ticks; sorting and paging
                 // compare this number.
@@ -96,8 +95,7 @@ namespace Log_DataNet2
         {
             if (logArray.Length >= 4)
             {
-                string[] tempArray;
-                tempArray = logArray[3].Split(new char[] { ',' } );
+                string[] tempArray = logArray[3].Split(new char[] { ',' } );
                 if (tempArray.Length == 3)
                 {
                     Parameter1 = new Device(tempArray, doip);
@@ -257,7 +255,7 @@ namespace Log_DataNet2
                 {
                     // Entries that are not FileInfo become null and make AddLogs throw on
                     // fileInfo.Length.
-                    List<System.IO.FileInfo> listFileInfo = new List<FileInfo>(lfsi.ConvertAll<FileInfo>(fsi => fsi as FileInfo));
+                    List<System.IO.FileInfo> listFileInfo = lfsi.ConvertAll<FileInfo>(fsi => fsi as FileInfo);
                     SortedList<System.String, System.Int64> files = AddLogs(listFileInfo);
                     // files always holds "TOTAL", because AddLogs adds it even for an empty list.
                     Int64 totaalLoad = files["TOTAL"];
@@ -312,7 +310,7 @@ namespace Log_DataNet2
                 }
                 else if (lfsi[0] is System.IO.FileInfo)
                 {
-                    List<System.IO.FileInfo> listFileInfo = new List<FileInfo>(lfsi.ConvertAll<FileInfo>(fsi => fsi as FileInfo));
+                    List<System.IO.FileInfo> listFileInfo = lfsi.ConvertAll<FileInfo>(fsi => fsi as FileInfo);
                     SortedList<System.String, System.Int64> files = AddLogs(listFileInfo);
                     Int64 totaalLoad = files["TOTAL"];
                     files.Remove("TOTAL");
@@ -497,9 +495,7 @@ namespace Log_DataNet2
                 {
                     String fileFullName = files.Keys[i];
 
-                    List<Log> logsTemp = null;
-
-                    logsTemp = LogLoader.OpenLog(fileFullName);
+                    List<Log> logsTemp = LogLoader.OpenLog(fileFullName);
 
                     if (logsTemp != null)
                     {
@@ -610,9 +606,7 @@ namespace Log_DataNet2
                         // does not drop the rest of the file.
                         try
                         {
-                            Log temp = new Log(line, Doip);
-                            logs.Add(temp);
-                            temp = null;
+                            logs.Add(new Log(line, Doip));
                         }
                         catch (Exception)
                         {
@@ -639,10 +633,6 @@ namespace Log_DataNet2
         /// </summary>
         private static SortedList<String, Int64> OpenDeviceFolder(System.IO.DirectoryInfo di)
         {
-            System.IO.DirectoryInfo[] directories = new DirectoryInfo[] { di };
-
-            List<Log> logs = new List<Log>();
-            SortedList<String, Int64> files;
             List<System.IO.DirectoryInfo> yearDirectories = new List<System.IO.DirectoryInfo>();
 
             foreach (DirectoryInfo directory in di.GetDirectories())
@@ -653,9 +643,7 @@ namespace Log_DataNet2
                 }
             }
 
-            files = AddYearDirectories(yearDirectories);
-
-            return files;
+            return AddYearDirectories(yearDirectories);
         }
 
         private static List<Log> OpenLog(String file)
@@ -676,10 +664,9 @@ namespace Log_DataNet2
                 {
                     using (ZipFile zf = new ICSharpCode.SharpZipLib.Zip.ZipFile(file))
                     {
-                        int entry;
                         // Only the entry named "today.log" is read from a zip; any other entries
                         // are ignored.
-                        entry = zf.FindEntry("today.log", true);
+                        int entry = zf.FindEntry("today.log", true);
                         if (entry > -1)
                         {
                             Stream s = zf.GetInputStream(zf.GetEntry("today.log"));
