@@ -450,11 +450,9 @@ namespace Log_DataNet2
 
         public void RestartDownloadLive()
         {
-            bool b_HasRestart = false;
             if (_poort != null && !_poort.mActivated)
             {
                 OpenDownloadLive();
-                b_HasRestart = true;
                 _main.CrossThreadChangeLiveConnection(_logLiveOnline);
             }
         }
@@ -714,8 +712,7 @@ namespace Log_DataNet2
         private void AddTodayFile(string path)
         {
             _main.CrossThreadChangeStatusText(string.Format("Adding log from file {0}", path), 0);
-            List<Log> lstlog = new List<Log>();
-            lstlog.AddRange(GetLogsFromFile(path, true));
+            List<Log> lstlog = GetLogsFromFile(path, true);
             LogLoader._filterColl = this.FilterCollection;
             _main.CrossThreadAddList(lstlog.FindAll(LogLoader.CanAddLogToList));
             // Reaching the cap on today's entries alone cancels the download of earlier days.
@@ -1323,8 +1320,7 @@ namespace Log_DataNet2
             if (foldername.Length > 0)
                 foldername = foldername.Remove(foldername.Length - 1);
             (View as LogWorkerView).Header = foldername;
-            List<Log> lstlog = new List<Log>();
-            lstlog.AddRange(LogLoader.Load(_main.LogsLoadingProgressCallback, _doipTable, _logsLimit, lfsi, _filterCollection));
+            List<Log> lstlog = LogLoader.Load(_main.LogsLoadingProgressCallback, _doipTable, _logsLimit, lfsi, _filterCollection);
             // Trims the result to the cap, keeping the first entries.
             if (lstlog.Count > _logsLimit)
                 lstlog.RemoveRange(_logsLimit, lstlog.Count - _logsLimit);
@@ -1411,8 +1407,7 @@ namespace Log_DataNet2
             if (new DirectoryInfo(_directoryPath).Name.Length == 9)
             {
                 (View as LogWorkerView).Header = new DirectoryInfo(_directoryPath).Name;
-                List<Log> lstlog = new List<Log>();
-                lstlog.AddRange(LogLoader.Load(_main.LogsLoadingProgressCallback, _doipTable, _logsLimit, new List<FileSystemInfo>() { new DirectoryInfo(_directoryPath) }, _filterCollection));
+                List<Log> lstlog = LogLoader.Load(_main.LogsLoadingProgressCallback, _doipTable, _logsLimit, new List<FileSystemInfo>() { new DirectoryInfo(_directoryPath) }, _filterCollection);
                 if (lstlog.Count > _logsLimit)
                     lstlog.RemoveRange(_logsLimit, lstlog.Count - _logsLimit);
                 _main.CrossThreadAddList(lstlog);
@@ -1554,8 +1549,7 @@ namespace Log_DataNet2
         /// </summary>
         private void StartPaging(List<FileSystemInfo> lfsi, bool goBackward)
         {
-            List<Log> lstlog = new List<Log>();
-            lstlog.AddRange(LogLoader.LoadPaged(_main.LogsLoadingProgressCallback, _doipTable, _logsLimit, lfsi, oldest, newest, goBackward, _filterCollection));
+            List<Log> lstlog = LogLoader.LoadPaged(_main.LogsLoadingProgressCallback, _doipTable, _logsLimit, lfsi, oldest, newest, goBackward, _filterCollection);
             if (lstlog.Count > _logsLimit)
                 lstlog.RemoveRange(_logsLimit, lstlog.Count - _logsLimit);
             _main.CrossThreadAddList(lstlog);
